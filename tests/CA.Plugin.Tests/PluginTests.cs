@@ -2,6 +2,7 @@ using EDOC.CA.Plugin.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -26,6 +27,10 @@ namespace EDOC.CA.Plugin.Tests
         public PluginFixture()
         {
             log4net.Config.XmlConfigurator.Configure(new FileInfo("EDOC.CA.Plugin.exe.config"));
+            // The web page's origin, as a user lists it in AllowedOrigins of the program's .exe.config.
+            var settings = (ApplicationSettingsBase)typeof(EdocCaPluginApplicationContext).Assembly
+                .GetType("EDOC.CA.Plugin.Properties.Settings").GetProperty("Default").GetValue(null);
+            settings["AllowedOrigins"] = "https://edoc.example";
             var ready = new ManualResetEventSlim();
             UiThread = new Thread(() =>
             {
@@ -57,14 +62,15 @@ namespace EDOC.CA.Plugin.Tests
             this.plugin = plugin;
         }
 
-        private static JObject Send(string path, string message)
+        private static JObject Send(string path, string message, string origin = null)
         {
-            using (var ws = new WebSocket("ws://localhost:5987" + path))
+            using (var ws = new WebSocket("ws://localhost:5987" + path) { Origin = origin })
             {
                 string reply = null;
                 var received = new ManualResetEventSlim();
                 ws.OnMessage += (s, e) => { reply = e.Data; received.Set(); };
                 ws.Connect();
+                if (ws.ReadyState != WebSocketState.Open) return null;
                 ws.Send(message);
                 Assert.True(received.Wait(20000), "no reply from " + path);
                 return JObject.Parse(reply);
@@ -77,12 +83,14 @@ namespace EDOC.CA.Plugin.Tests
             var hash = SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes("EDOC-CA"));
             var request = new SignHashRequestDto { DataHash = Convert.ToBase64String(hash), SerialNumber = testCertificate.SerialNumber };
 
-            var reply = Send("/sign-hash", JsonConvert.SerializeObject(request));
+            var reply = Send("/sign-hash", JsonConvert.SerializeObject(request), "https://edoc.example");
 
             Assert.Equal("Lấy chữ ký thành công", (string)reply["Message"]);
             Assert.Equal((int)StatusEnum.Success, (int)reply["Status"]);
             var signature = Convert.FromBase64String((string)reply["Data"]);
             Assert.True(testCertificate.GetRSAPublicKey().VerifyHash(hash, signature, HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1));
+            // A page of an origin that is not listed is refused at the handshake.
+            Assert.Null(Send("/sign-hash", JsonConvert.SerializeObject(request), "https://other.example"));
         }
 
         [Fact]

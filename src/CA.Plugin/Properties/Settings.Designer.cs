@@ -12,5 +12,14 @@ namespace EDOC.CA.Plugin.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string AllowedOrigins {
+            get {
+                return ((string)(this["AllowedOrigins"]));
+            }
+        }
     }
 }
