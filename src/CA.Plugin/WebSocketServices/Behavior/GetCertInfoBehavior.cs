@@ -14,8 +14,7 @@ namespace EDOC.CA.Plugin.WebSocketServices.Behavior
         {
             X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             store.Open(OpenFlags.OpenExistingOnly);
-            X509Certificate2Collection collection = (X509Certificate2Collection)store.Certificates;
-            X509Certificate2Collection collection1 = collection.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
+            X509Certificate2Collection collection1 = store.Certificates.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
             X509Certificate2Collection collection2 = X509Certificate2UI.SelectFromCollection(collection1, "Danh sách chứng thư số", "Chọn chứng thư số của bạn", X509SelectionFlag.SingleSelection);
 
             var response = new BaseResponseDto<CertificateInfoDto>();
@@ -24,7 +23,6 @@ namespace EDOC.CA.Plugin.WebSocketServices.Behavior
                 try
                 {
                     X509Certificate2 cert = collection2[0];
-                    byte[] rawdata = cert.RawData;
                     var data = new CertificateInfoDto
                     {
                         SubjectCN = cert.Subject,
