@@ -14,15 +14,15 @@ namespace EDOC.CA.Plugin.WebSocketServices.Behavior
         {
             X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             store.Open(OpenFlags.OpenExistingOnly);
-            X509Certificate2Collection collection1 = store.Certificates.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
-            X509Certificate2Collection collection2 = X509Certificate2UI.SelectFromCollection(collection1, "Danh sách chứng thư số", "Chọn chứng thư số của bạn", X509SelectionFlag.SingleSelection);
+            X509Certificate2Collection validCertificates = store.Certificates.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
+            X509Certificate2Collection selectedCertificates = X509Certificate2UI.SelectFromCollection(validCertificates, "Danh sách chứng thư số", "Chọn chứng thư số của bạn", X509SelectionFlag.SingleSelection);
 
             var response = new BaseResponseDto<CertificateInfoDto>();
-            if (collection2 != null && collection2.Count > 0)
+            if (selectedCertificates != null && selectedCertificates.Count > 0)
             {
                 try
                 {
-                    X509Certificate2 cert = collection2[0];
+                    X509Certificate2 cert = selectedCertificates[0];
                     var data = new CertificateInfoDto
                     {
                         SubjectCN = cert.Subject,
